@@ -1,0 +1,211 @@
+using System;
+using System.Collections;
+using System.ComponentModel;
+using System.Drawing;
+using System.Threading;
+using System.Windows.Forms;
+using System.Text.RegularExpressions;
+using StedySoft.SenseSDK;
+using StedySoft.SenseSDK.DrawingCE.SenseAPIs;
+
+namespace WMClient
+{
+    public class FormComments : System.Windows.Forms.Form
+    {
+        private System.ComponentModel.IContainer components;
+        private StedySoft.SenseSDK.SenseHeaderControl senseHeaderControl1;
+        private StedySoft.SenseSDK.SenseListControl senseListCtrl;
+        string AppID="";
+        DataClass DC = new DataClass();
+        int Page=0;
+        bool More;
+        int SenseListWidth;
+        ArrayList Cache=new ArrayList();
+        Font SenseListFont;
+
+        public FormComments(string AppID)
+        {
+            InitializeComponent();
+            this.AppID=AppID;
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing && components != null)
+            {
+                components.Dispose();
+            }
+            base.Dispose(disposing);
+        }
+
+        #region Windows Form Designer generated code
+        private void InitializeComponent()
+        {
+            this.senseHeaderControl1 = new StedySoft.SenseSDK.SenseHeaderControl();
+            this.senseListCtrl = new StedySoft.SenseSDK.SenseListControl();
+            this.SuspendLayout();
+            // 
+            // senseHeaderControl1
+            // 
+            this.senseHeaderControl1.Dock = System.Windows.Forms.DockStyle.Top;
+            this.senseHeaderControl1.Location = new System.Drawing.Point(0, 0);
+            this.senseHeaderControl1.Name = "senseHeaderControl1";
+            this.senseHeaderControl1.Size = new System.Drawing.Size(240, 25);
+            this.senseHeaderControl1.TabIndex = 5;
+            this.senseHeaderControl1.Text = "Comments";
+            // 
+            // senseListCtrl
+            // 
+            this.senseListCtrl.Dock = System.Windows.Forms.DockStyle.Fill;
+            this.senseListCtrl.FocusedItem = null;
+            this.senseListCtrl.IsSecondaryScrollType = false;
+            this.senseListCtrl.Location = new System.Drawing.Point(0, 25);
+            this.senseListCtrl.MinimumMovement = 15;
+            this.senseListCtrl.Name = "senseListCtrl";
+            this.senseListCtrl.ShowScrollIndicator = true;
+            this.senseListCtrl.Size = new System.Drawing.Size(240, 269);
+            this.senseListCtrl.Springback = 0.35F;
+            this.senseListCtrl.TabIndex = 6;
+            this.senseListCtrl.ThreadSleep = 100;
+            this.senseListCtrl.TopIndex = 0;
+            this.senseListCtrl.Velocity = 0.9F;
+            // 
+            // FormComments
+            // 
+            this.AutoScaleDimensions = new System.Drawing.SizeF(96F, 96F);
+            this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Dpi;
+            this.AutoScroll = true;
+            this.ClientSize = new System.Drawing.Size(240, 294);
+            this.Controls.Add(this.senseListCtrl);
+            this.Controls.Add(this.senseHeaderControl1);
+            this.MinimizeBox = false;
+            this.Name = "FormComments";
+            this.Text = "XDA Market";
+            this.Load += new System.EventHandler(this.FormComments_Load);
+            this.Closed += new System.EventHandler(this.FormComments_Closed);
+            this.Closing += new System.ComponentModel.CancelEventHandler(this.FormComments_Closing);
+            this.ResumeLayout(false);
+
+        }
+        #endregion
+
+        private void FormComments_Load(object sender, System.EventArgs e)
+        {
+            senseHeaderControl1.Text="Loading...";
+            SenseListFont=senseListCtrl.Font;
+            SenseListWidth=senseListCtrl.Width;
+
+            Thread thread1 = new Thread(new ThreadStart(GetComments));
+            thread1.Start();
+        }
+
+        private void GetComments()
+        {
+            if(More == false)
+            {
+                SensePanelButtonItem BI=new SensePanelButtonItem();
+                BI.Name="Post";
+                BI.Text="Post new comment";
+                BI.OnClick+=new SensePanelButtonItem.ClickEventHandler (Post_OnClick);
+                Cache.Add(BI);
+                BI.Dispose();
+            }
+
+            string CCC=DC.DownloadString("Do=getcomments"+"&b="+AppID+"&c="+(Page*10)+"&d=10");
+            Regex R=new Regex(@"\?\=");
+            
+            string[] result =R.Split(CCC);
+            int BCC=0;
+            for (int A=0;A<result.Length-1;A+=5)
+			{
+                SensePanelItem HI=new SensePanelItem();
+                HI.Name=result[A];
+                HI.ButtonAnimation=false;
+                HI.ShowSeparator=false;
+                HI.PrimaryTextAlignment=SenseFont.PanelTextAlignment.Center;
+                HI.PrimaryTextLineHeight=SenseFont.PanelTextLineHeight.Half;
+                HI.SecondaryTextAlignment=SenseFont.PanelTextAlignment.Center;
+                HI.PrimaryText=result[A+1];
+                HI.SecondaryText=result[A]+": "+result[A+3]+" stars";
+                Cache.Add(HI);
+                // COMMENT
+                int Height= Convert.ToInt32(DC.GetTextHeight(SenseListWidth, result[A + 2], SenseListFont));
+
+                HI=new SensePanelItem();
+
+                if(result[A+2].Length > 150)
+                {
+                    HI.Height=Height;
+                }
+                HI.Name=result[A]+A;
+                HI.ButtonAnimation=false;
+                HI.ShowSeparator=true;
+                HI.SecondaryTextAlignment=SenseFont.PanelTextAlignment.Center;
+                HI.SecondaryText=result[A+2];
+                Cache.Add(HI);
+                BCC++;
+            }
+
+            if(BCC == 10)
+            {
+                SensePanelButtonItem BI=new SensePanelButtonItem();
+                BI.Name="More";
+                BI.Text="More";
+                BI.OnClick+=new SensePanelButtonItem.ClickEventHandler (BI_OnClick);
+                Cache.Add(BI);
+                BI.Dispose();
+            }
+
+            ThreadPostback(null);
+        }
+
+        private void ThreadPostback(object S)
+        {
+            if(this.InvokeRequired)
+            {
+                this.BeginInvoke(new WaitCallback(ThreadPostback), new object[] { S });
+                return;
+            }
+
+            for (int A=0;A<Cache.Count ;A++)
+			{
+                if(Cache[A] is SensePanelItem)
+                {
+                    senseListCtrl.AddItem(Cache[A] as SensePanelItem);
+                }
+                else  if(Cache[A] is SensePanelButtonItem)
+                {
+                    senseListCtrl.AddItem(Cache[A] as SensePanelButtonItem);
+                }
+            }
+
+            senseHeaderControl1.Text="Comments";
+        }
+
+        private void Post_OnClick(object Sender)
+        {
+            FormPostComment FPD=new FormPostComment(AppID);
+            FPD.ShowDialog();
+            this.Close();
+        }
+
+        private void BI_OnClick(object Sender)
+        {
+            Page=Page+1;
+            More=true;
+
+            Thread thread1 = new Thread(new ThreadStart(GetComments));
+            thread1.Start();
+        }
+
+        private void FormComments_Closing(object sender, System.ComponentModel.CancelEventArgs e)
+        {
+            senseListCtrl.Clear();
+        }
+
+        private void FormComments_Closed(object sender, System.EventArgs e)
+        {
+            senseListCtrl.Dispose();
+        }
+    }
+}
