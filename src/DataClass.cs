@@ -18,7 +18,7 @@ namespace WMClient
     {
         public static string HTTP = "http://api.service.example/API.aspx?";
         public static string RegistryPath= Registry.CurrentUser + "\\Software\\XDAMarket\\";
-        public static string ApplicationStartupDir = Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase);
+        public static string ApplicationStartupDir = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
         bool DebugMode;
         public DataClass()
         {

@@ -74,12 +74,9 @@ namespace WMClient
 			T.Start();
 			if (DC.ShowAd("")!=System.DateTime.Now.Day.ToString())
 			{
+				DC.ShowAd(System.DateTime.Now.Day.ToString());
 				FormAd Ad=new FormAd();
 				Ad.ShowDialog();
-			}
-			else
-			{
-				DC.ShowAd(System.DateTime.Now.Day.ToString());
 			}
 		}
 		

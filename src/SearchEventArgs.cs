@@ -15,4 +15,9 @@ namespace WMClient
             SearchStringRespond=SearchString;
         }
     }
+
+    /// <summary>
+    /// Handler of FormSearch.S: receives the search term.
+    /// </summary>
+    public delegate void SearchPostbackEvent(object sender, SearchEventArgs e);
 }
