@@ -1,0 +1,199 @@
+// Test helper: runs the client as Program.Main does, on a UI thread of its own, against the stand-in
+// server on a loopback port, and drives its forms from the test thread.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using ApiServer;
+using Microsoft.Win32;
+using NUnit.Framework;
+using StedySoft.SenseSDK;
+
+namespace WMClient.Tests
+{
+    static class Ui
+    {
+        static CatalogueServer server;
+        static Thread uiThread;
+        static readonly List<Exception> thrown = new List<Exception>();
+
+        public static string Catalogue
+        {
+            get { return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "catalogue.txt"); }
+        }
+
+        /// <summary>An empty registry, and a fresh server on a free loopback port.</summary>
+        public static void Reset(string catalogue = null)
+        {
+            Registry.CurrentUser.DeleteSubKeyTree(@"Software\XDAMarket", false);
+            TcpListener l = new TcpListener(IPAddress.Loopback, 0);
+            l.Start();
+            int port = ((IPEndPoint)l.LocalEndpoint).Port;
+            l.Stop();
+            server = new CatalogueServer(catalogue ?? Catalogue);
+            server.Start(port);
+            WebRequest.DefaultWebProxy = null;
+            DataClass.HTTP = "http://127.0.0.1:" + port + "/API.aspx?";
+            lock (thrown) { thrown.Clear(); }
+        }
+
+        /// <summary>A catalogue like the stand-in's own, with one text replaced.</summary>
+        public static string CatalogueWith(string text, string replacement)
+        {
+            string path = Path.GetTempFileName();
+            File.WriteAllText(path, File.ReadAllText(Catalogue).Replace(text, replacement));
+            return path;
+        }
+
+        public static void Login(string user, string password)
+        {
+            Registry.SetValue(DataClass.RegistryPath, "ulogin", user);
+            Registry.SetValue(DataClass.RegistryPath, "plogin", password);
+        }
+
+        /// <summary>Runs Program.Main on the UI thread; closes the daily ad if asked; returns the main window.</summary>
+        public static Form1 Start(bool closeAd = true)
+        {
+            uiThread = new Thread(delegate()
+            {
+                Application.ThreadException += delegate(object s, ThreadExceptionEventArgs e) { lock (thrown) { thrown.Add(e.Exception); } };
+                typeof(Form1).Assembly.EntryPoint.Invoke(null, null);
+            });
+            uiThread.Start();
+            if (closeAd) { Menu(Wait<FormAd>(), "Close"); }
+            return Wait<Form1>();
+        }
+
+        /// <summary>Closes the program and the server.</summary>
+        public static void Stop()
+        {
+            Form main = Forms().FirstOrDefault(f => f is Form1);
+            if (main != null) { main.BeginInvoke(new MethodInvoker(Application.Exit)); }
+            if (uiThread != null) { uiThread.Join(10000); }
+            uiThread = null;
+            server.Stop();
+        }
+
+        /// <summary>An exception that reached the UI thread's loop, such as a hand-off to the host.</summary>
+        public static Exception Thrown()
+        {
+            Until(delegate() { lock (thrown) { return thrown.Count > 0; } }, "an exception");
+            lock (thrown) { return thrown[0]; }
+        }
+
+        public static void Until(Func<bool> condition, string what)
+        {
+            DateTime end = DateTime.Now.AddSeconds(30);
+            while (!condition())
+            {
+                if (DateTime.Now > end) { Assert.Fail("Timed out waiting for " + what); }
+                Thread.Sleep(50);
+            }
+        }
+
+        public static T Get<T>(Control c, Func<T> f)
+        {
+            return (T)c.Invoke(f);
+        }
+
+        public static T Field<T>(object o, string name)
+        {
+            return (T)o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
+        }
+
+        public static string Header(Form f)
+        {
+            return Get(f, () => Field<SenseHeaderControl>(f, "senseHeaderControl1").Text);
+        }
+
+        static List<Form> Forms()
+        {
+            while (true)
+            {
+                try { return Application.OpenForms.Cast<Form>().ToList(); }
+                catch (InvalidOperationException) { }
+            }
+        }
+
+        public static T Wait<T>(Func<T, bool> match = null) where T : Form
+        {
+            T found = null;
+            Until(() => (found = Forms().OfType<T>().FirstOrDefault(f => match == null || match(f))) != null, typeof(T).Name);
+            return found;
+        }
+
+        public static bool IsOpen(Form f)
+        {
+            return Forms().Contains(f);
+        }
+
+        /// <summary>Waits for a message box whose caption or text holds the part, answers it, and returns its text.</summary>
+        public static string Reply(string part, DialogResult answer = DialogResult.OK)
+        {
+            Func<Form, string> text = f => f.Text + ": " + Field<string>(f, "msgbox_text");
+            Form box = Wait<Form>(f => f.GetType().Name == "MessageBoxForm" && text(f).Contains(part));
+            box.BeginInvoke(new MethodInvoker(() => box.DialogResult = answer));
+            Until(() => !IsOpen(box), "the box to close");
+            return text(box);
+        }
+
+        /// <summary>The list's entries: a panel item as "primary|secondary", a button item as its text.</summary>
+        public static List<string> Rows(Form f, string list = "senseListCtrl")
+        {
+            SenseListControl l = Field<SenseListControl>(f, list);
+            return Get(l, () => l.Items.Select(Row).ToList());
+        }
+
+        static string Row(SenseListItem it)
+        {
+            SensePanelItem p = it as SensePanelItem;
+            return p != null ? p.PrimaryText + "|" + p.SecondaryText : ((SensePanelButtonItem)it).Text;
+        }
+
+        /// <summary>Clicks the list where the entry whose row starts with the text is drawn.</summary>
+        public static void Tap(Form f, string text, string list = "senseListCtrl")
+        {
+            SenseListControl l = Field<SenseListControl>(f, list);
+            int y = Get(l, delegate()
+            {
+                int top = l.AutoScrollPosition.Y;
+                foreach (SenseListItem it in l.Items)
+                {
+                    if (Row(it).StartsWith(text)) { return top + 1; }
+                    top += it.Height;
+                }
+                return int.MinValue;
+            });
+            Assert.AreNotEqual(int.MinValue, y, "no entry " + text);
+            MethodInfo click = typeof(Control).GetMethod("OnMouseClick", BindingFlags.NonPublic | BindingFlags.Instance);
+            l.BeginInvoke(new MethodInvoker(() => click.Invoke(l, new object[] { new MouseEventArgs(MouseButtons.Left, 1, 5, y, 0) })));
+        }
+
+        public static MenuItem MenuItem(Form f, params string[] path)
+        {
+            return Get(f, delegate()
+            {
+                Menu m = f.Menu;
+                foreach (string p in path) { m = m.MenuItems.Cast<MenuItem>().First(i => i.Text == p); }
+                return (MenuItem)m;
+            });
+        }
+
+        public static void Menu(Form f, params string[] path)
+        {
+            MenuItem item = MenuItem(f, path);
+            f.BeginInvoke(new MethodInvoker(item.PerformClick));
+        }
+
+        public static void Click(Form f, string button)
+        {
+            Button b = Field<Button>(f, button);
+            f.BeginInvoke(new MethodInvoker(b.PerformClick));
+        }
+    }
+}
