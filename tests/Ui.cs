@@ -30,6 +30,7 @@ namespace WMClient.Tests
         /// <summary>An empty registry, and a fresh server on a free loopback port.</summary>
         public static void Reset(string catalogue = null)
         {
+            if (server != null) { server.Stop(); }
             Registry.CurrentUser.DeleteSubKeyTree(@"Software\XDAMarket", false);
             TcpListener l = new TcpListener(IPAddress.Loopback, 0);
             l.Start();
@@ -59,27 +60,37 @@ namespace WMClient.Tests
         /// <summary>Runs Program.Main on the UI thread; closes the daily ad if asked; returns the main window.</summary>
         public static Form1 Start(bool closeAd = true)
         {
-            uiThread = new Thread(delegate()
-            {
-                Application.ThreadException += delegate(object s, ThreadExceptionEventArgs e) { lock (thrown) { thrown.Add(e.Exception); } };
-                typeof(Form1).Assembly.EntryPoint.Invoke(null, null);
-            });
+            uiThread = new Thread(() => typeof(Form1).Assembly.EntryPoint.Invoke(null, null));
             uiThread.Start();
             if (closeAd) { Menu(Wait<FormAd>(), "Close"); }
             return Wait<Form1>();
         }
 
-        /// <summary>Closes the program and the server.</summary>
+        /// <summary>Closes what the program has open, the newest form first, and waits for it to end.</summary>
         public static void Stop()
         {
-            Form main = Forms().FirstOrDefault(f => f is Form1);
-            if (main != null) { main.BeginInvoke(new MethodInvoker(Application.Exit)); }
+            for (List<Form> open = Forms(); open.Count > 0; open = Forms())
+            {
+                Form f = open[open.Count - 1];
+                f.BeginInvoke(new MethodInvoker(f.Close));
+                DateTime end = DateTime.Now.AddSeconds(5);
+                while (IsOpen(f) && DateTime.Now < end) { Thread.Sleep(20); }
+            }
             if (uiThread != null) { uiThread.Join(10000); }
             uiThread = null;
-            server.Stop();
         }
 
-        /// <summary>An exception that reached the UI thread's loop, such as a hand-off to the host.</summary>
+        /// <summary>Runs the action on the control's thread, as a user's input would; keeps what it throws.</summary>
+        public static void Do(Control c, MethodInvoker action)
+        {
+            c.BeginInvoke(new MethodInvoker(delegate()
+            {
+                try { action(); }
+                catch (Exception e) { lock (thrown) { thrown.Add(e is TargetInvocationException ? e.InnerException : e); } }
+            }));
+        }
+
+        /// <summary>What an action run by Do threw, such as a hand-off to the host.</summary>
         public static Exception Thrown()
         {
             Until(delegate() { lock (thrown) { return thrown.Count > 0; } }, "an exception");
@@ -170,8 +181,7 @@ namespace WMClient.Tests
                 return int.MinValue;
             });
             Assert.AreNotEqual(int.MinValue, y, "no entry " + text);
-            MethodInfo click = typeof(Control).GetMethod("OnMouseClick", BindingFlags.NonPublic | BindingFlags.Instance);
-            l.BeginInvoke(new MethodInvoker(() => click.Invoke(l, new object[] { new MouseEventArgs(MouseButtons.Left, 1, 5, y, 0) })));
+            Raise(l, "OnMouseClick", new MouseEventArgs(MouseButtons.Left, 1, 5, y, 0));
         }
 
         public static MenuItem MenuItem(Form f, params string[] path)
@@ -187,13 +197,19 @@ namespace WMClient.Tests
         public static void Menu(Form f, params string[] path)
         {
             MenuItem item = MenuItem(f, path);
-            f.BeginInvoke(new MethodInvoker(item.PerformClick));
+            Do(f, item.PerformClick);
         }
 
-        public static void Click(Form f, string button)
+        /// <summary>Clicks the form's control of that name.</summary>
+        public static void Click(Form f, string control)
         {
-            Button b = Field<Button>(f, button);
-            f.BeginInvoke(new MethodInvoker(b.PerformClick));
+            Raise(Field<Control>(f, control), "OnClick", EventArgs.Empty);
+        }
+
+        static void Raise(Control c, string method, EventArgs e)
+        {
+            MethodInfo m = typeof(Control).GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance);
+            Do(c, () => m.Invoke(c, new object[] { e }));
         }
     }
 }
