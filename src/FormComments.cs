@@ -167,6 +167,7 @@ namespace WMClient
                 return;
             }
 
+            senseListCtrl.RemoveItem("More");
             for (int A=0;A<Cache.Count ;A++)
 			{
                 if(Cache[A] is SensePanelItem)
@@ -178,6 +179,7 @@ namespace WMClient
                     senseListCtrl.AddItem(Cache[A] as SensePanelButtonItem);
                 }
             }
+            Cache.Clear();
 
             senseHeaderControl1.Text="Comments";
         }
