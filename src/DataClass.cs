@@ -40,7 +40,10 @@ namespace WMClient
                     if (cache != "")
                     {
                         BitResponse = Resize(BitResponse, Width, Height);
-                        BitResponse.Save(ApplicationStartupDir + "\\cache\\" + cache + ".tmp", ImageFormat.Jpeg);
+                        using (FileStream fs = File.Create(ApplicationStartupDir + "\\cache\\" + cache + ".tmp"))
+                        {
+                            BitResponse.Save(fs, ImageFormat.Jpeg);
+                        }
                     }
                     else
                     {
@@ -52,7 +55,7 @@ namespace WMClient
                     FileInfo f = new FileInfo(ApplicationStartupDir + "\\cache\\" + cache + ".tmp");
                     if (f.Length > 5)
                     {
-                        BitResponse = new Bitmap(ApplicationStartupDir + "\\cache\\" + cache + ".tmp");
+                        BitResponse = new Bitmap(new MemoryStream(File.ReadAllBytes(ApplicationStartupDir + "\\cache\\" + cache + ".tmp")));
                     }
                     else
                     {
