@@ -95,7 +95,9 @@ namespace WMClient
                     Cache.Add ( "dis" );
                 }
 
-                ThreadPostback ( "" );
+                // Mono runs Load while the form's handle is being made, when InvokeRequired can still
+                // say false on this thread: post to the form's thread directly.
+                this.BeginInvoke ( new System.Threading.WaitCallback ( ThreadPostback ), new object[] { "" } );
             }
         }
 
