@@ -100,7 +100,7 @@ namespace WMClient
 
 				object[] args = new object[1] ;
 				args[0]=S;
-				this.BeginInvoke(PB,args);
+				this.Invoke(PB,args);
 				return;
 			}
 			string Mode=S.ToString();
