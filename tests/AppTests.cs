@@ -23,7 +23,7 @@ namespace WMClient.Tests
             if (login) { Ui.Login("alice", "secret"); }
             Form1 f = Ui.Start();
             if (login) { Ui.Reply("unread messages", DialogResult.No); }
-            Ui.Until(() => Ui.Header(f) == "XDA Market" && Ui.Rows(f).Count == 7, "the groups");
+            Ui.WaitForGroups(f);
             Ui.Tap(f, group);
             Ui.Until(() => Ui.Header(f) == group, group);
             Ui.Tap(f, app);

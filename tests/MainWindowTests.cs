@@ -1,5 +1,4 @@
 using System;
-using System.ComponentModel;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
@@ -20,7 +19,7 @@ namespace WMClient.Tests
         static Form1 StartAtGroups(bool closeAd = true)
         {
             Form1 f = Ui.Start(closeAd);
-            Ui.Until(() => Ui.Header(f) == "XDA Market" && Ui.Rows(f).Count == 7, "the groups");
+            Ui.WaitForGroups(f);
             return f;
         }
 
@@ -70,7 +69,7 @@ namespace WMClient.Tests
             Ui.Tap(f, "Office");
             WaitForApps(f, "Office", 3);
             Ui.Menu(f, "Back");
-            Ui.Until(() => Ui.Header(f) == "XDA Market" && Ui.Rows(f).Count == 7, "the groups");
+            Ui.WaitForGroups(f);
             Assert.IsFalse(Ui.MenuItem(f, "Back").Enabled);
         }
 
@@ -102,7 +101,7 @@ namespace WMClient.Tests
             Ui.Login("alice", "secret");
             Form1 f = Ui.Start();
             Ui.Reply("unread messages", DialogResult.No);
-            Ui.Until(() => Ui.Header(f) == "XDA Market" && Ui.Rows(f).Count == 7, "the groups");
+            Ui.WaitForGroups(f);
             Ui.Menu(f, "Menu", "Apps", "Favorites");
             WaitForApps(f, "Favorites", 2);
             CollectionAssert.AreEqual(new[] { "Sudoku", "File Explorer" }, Ui.Rows(f).Select(r => r.Split('|')[0]));
@@ -123,15 +122,9 @@ namespace WMClient.Tests
             Ui.Until(() => Ui.Rows(f).Count == 1, "the button to leave");
             Ui.Stop();
 
-            Ui.Start(false);
+            f = Ui.Start(false);
             Ui.Reply("unread messages", DialogResult.No);
-            StartAtGroupsAgain();
-        }
-
-        static void StartAtGroupsAgain()
-        {
-            Form1 f = Ui.Wait<Form1>();
-            Ui.Until(() => Ui.Header(f) == "XDA Market" && Ui.Rows(f).Count == 7, "the groups");
+            Ui.WaitForGroups(f);
         }
 
         [Test]
@@ -149,7 +142,7 @@ namespace WMClient.Tests
         {
             Ui.Reset(Ui.CatalogueWith("WMClient\t1.0.0.3", "WMClient\t1.0.0.4"));
             DataClass dc = new DataClass();
-            Form1 f = Ui.Start();
+            Ui.Start();
             Ui.Reply("Update available! (150kb)", DialogResult.Yes);
             // Marked just before the cab goes to the installer, the host's part.
             Ui.Until(() => dc.IsFirstStart(), "the next start to be marked as a first start");

@@ -18,7 +18,7 @@ namespace WMClient.Tests
         static FormSettings OpenSettings()
         {
             Form1 f = Ui.Start();
-            Ui.Until(() => Ui.Header(f) == "XDA Market" && Ui.Rows(f).Count == 7, "the groups");
+            Ui.WaitForGroups(f);
             Ui.Menu(f, "Menu", "Settings");
             return Ui.Wait<FormSettings>();
         }
@@ -66,7 +66,7 @@ namespace WMClient.Tests
             Ui.Login("alice", "secret");
             Form1 f = Ui.Start();
             Ui.Reply("unread messages", DialogResult.No);
-            Ui.Until(() => Ui.Header(f) == "XDA Market", "the groups");
+            Ui.WaitForGroups(f);
             Ui.Menu(f, "Menu", "Settings");
             FormSettings s = Ui.Wait<FormSettings>();
             Ui.Until(() => Text(s, "senseTextboxUserName") == "alice", "the saved login");

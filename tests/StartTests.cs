@@ -24,7 +24,7 @@ namespace WMClient.Tests
             File.WriteAllText(Path.Combine(cache, "stale.tmp"), "old");
 
             Form1 f = Ui.Start();
-            Ui.Until(() => Ui.Header(f) == "XDA Market" && Ui.Rows(f).Count == 7, "the groups");
+            Ui.WaitForGroups(f);
 
             Assert.IsFalse(File.Exists(Path.Combine(cache, "stale.tmp")));
             CollectionAssert.AreEqual(new[] { "Newest apps|", "Best rated|", "Most downloaded|", "Games|13 apps", "Office|3 apps", "Tools|3 apps", "|" }, Ui.Rows(f));

@@ -107,6 +107,12 @@ namespace WMClient.Tests
             }
         }
 
+        /// <summary>Waits for the main window to list the catalogue's special groups and groups.</summary>
+        public static void WaitForGroups(Form1 f)
+        {
+            Until(() => Header(f) == "XDA Market" && Rows(f).Count == 7, "the groups");
+        }
+
         public static T Get<T>(Control c, Func<T> f)
         {
             return (T)c.Invoke(f);
