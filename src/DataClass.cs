@@ -55,7 +55,8 @@ namespace WMClient
                     FileInfo f = new FileInfo(ApplicationStartupDir + "\\cache\\" + cache + ".tmp");
                     if (f.Length > 5)
                     {
-                        BitResponse = new Bitmap(new MemoryStream(File.ReadAllBytes(ApplicationStartupDir + "\\cache\\" + cache + ".tmp")));
+                        // A copy of the decoded JPEG: Mono's WinForms paints no JPEG-decoded bitmap.
+                        BitResponse = new Bitmap(Image.FromStream(new MemoryStream(File.ReadAllBytes(ApplicationStartupDir + "\\cache\\" + cache + ".tmp"))));
                     }
                     else
                     {
