@@ -37,6 +37,17 @@ namespace WMClient.Tests
             return Ui.Field<T>(f, name);
         }
 
+        /// <summary>The colour the screen shows a little inside the control's corner.</summary>
+        static int OnScreen(Control c)
+        {
+            Point p = Ui.Get(c, () => c.PointToScreen(new Point(2, 2)));
+            using (Bitmap b = new Bitmap(1, 1))
+            {
+                using (Graphics g = Graphics.FromImage(b)) { g.CopyFromScreen(p, Point.Empty, new Size(1, 1)); }
+                return b.GetPixel(0, 0).ToArgb();
+            }
+        }
+
         [Test]
         public void AppDetailsShowTheProfile()
         {
@@ -48,7 +59,8 @@ namespace WMClient.Tests
             Assert.AreEqual("A puzzle game for your phone." + Environment.NewLine + "Requirements:" + Environment.NewLine + "Needs 2 MB of memory", Ui.Get(a, () => desc.Text));
             Assert.AreEqual(Ui.Get(a, () => desc.Bottom), Ui.Get(a, () => Control<Control>(a, "senseButtonComments").Top));
             Assert.IsTrue(Ui.Get(a, () => Control<Control>(a, "senseButtonWebsite").Visible && Control<Control>(a, "senseButtonScreenshot").Visible));
-            Assert.AreNotEqual(Color.White.ToArgb(), Ui.Get(a, () => ((Bitmap)Control<PictureBox>(a, "pictureBox1").Image).GetPixel(2, 2).ToArgb()), "the app's icon");
+            PictureBox icon = Control<PictureBox>(a, "pictureBox1");
+            Ui.Until(() => OnScreen(icon) == Ui.Get(a, () => ((Bitmap)icon.Image).GetPixel(2, 2).ToArgb()), "the app's icon on screen");
             Assert.IsFalse(Ui.MenuItem(a, "More", "Add favorite").Enabled, "no login, no favourites");
 
             Ui.Menu(a, "Back");
