@@ -162,7 +162,7 @@ namespace WMClient.Tests
         {
             Form1 f = StartAtGroups();
             Ui.Menu(f, "Menu", "Close");
-            Ui.Until(() => !Ui.IsOpen(f), "the program to exit");
+            Ui.Until(() => !Ui.Running, "the program to exit");
         }
 
         [Test]

@@ -20,6 +20,7 @@ namespace WMClient.Tests
     {
         static CatalogueServer server;
         static Thread uiThread;
+        static Control anchor;
         static readonly List<Exception> thrown = new List<Exception>();
 
         public static string Catalogue
@@ -60,10 +61,21 @@ namespace WMClient.Tests
         /// <summary>Runs Program.Main on the UI thread; closes the daily ad if asked; returns the main window.</summary>
         public static Form1 Start(bool closeAd = true)
         {
-            uiThread = new Thread(() => typeof(Form1).Assembly.EntryPoint.Invoke(null, null));
+            uiThread = new Thread(delegate()
+            {
+                anchor = new Control();
+                anchor.CreateControl();
+                typeof(Form1).Assembly.EntryPoint.Invoke(null, null);
+            });
             uiThread.Start();
             if (closeAd) { Menu(Wait<FormAd>(), "Close"); }
             return Wait<Form1>();
+        }
+
+        /// <summary>Whether Program.Main is still running.</summary>
+        public static bool Running
+        {
+            get { return uiThread != null && uiThread.IsAlive; }
         }
 
         /// <summary>Closes what the program has open, the newest form first, and waits for it to end.</summary>
@@ -76,7 +88,13 @@ namespace WMClient.Tests
                 DateTime end = DateTime.Now.AddSeconds(5);
                 while (IsOpen(f) && DateTime.Now < end) { Thread.Sleep(20); }
             }
-            if (uiThread != null) { uiThread.Join(10000); }
+            // Under Mono the loop can outlive its closed main window, and a second UI thread would then
+            // share the X connection with it: end the loop from the thread's own control.
+            if (uiThread != null && !uiThread.Join(3000))
+            {
+                anchor.BeginInvoke(new MethodInvoker(Application.ExitThread));
+                uiThread.Join(10000);
+            }
             uiThread = null;
         }
 
@@ -132,7 +150,8 @@ namespace WMClient.Tests
         {
             while (true)
             {
-                try { return Application.OpenForms.Cast<Form>().ToList(); }
+                // Under Mono a form closed by Application.Exit can stay listed, disposed.
+                try { return Application.OpenForms.Cast<Form>().Where(f => !f.IsDisposed).ToList(); }
                 catch (InvalidOperationException) { }
             }
         }
@@ -140,7 +159,7 @@ namespace WMClient.Tests
         public static T Wait<T>(Func<T, bool> match = null) where T : Form
         {
             T found = null;
-            Until(() => (found = Forms().OfType<T>().FirstOrDefault(f => match == null || match(f))) != null, typeof(T).Name);
+            Until(() => (found = Forms().OfType<T>().FirstOrDefault(f => f.Visible && (match == null || match(f)))) != null, typeof(T).Name);
             return found;
         }
 
