@@ -36,6 +36,9 @@ namespace WMClient
 		private ArrayList MessageCache=new ArrayList();
 
 		private DataClass DC=new DataClass();
+		// Under Mono, InvokeRequired says false while Load runs (the ad is shown from it), so the
+		// postbacks compare threads with the one that made the form.
+		private Thread UiThread=Thread.CurrentThread;
 		
 		private System.Windows.Forms.MainMenu mainMenu1;
 		private System.Windows.Forms.MenuItem menuItem1;
@@ -94,13 +97,13 @@ namespace WMClient
 
 		private void ThreadPostback(object S)
 		{
-			if (this.InvokeRequired)
+			if (Thread.CurrentThread!=UiThread)
 			{
 				WaitCallback PB=new WaitCallback(this.ThreadPostback);
 
 				object[] args = new object[1] ;
 				args[0]=S;
-				this.Invoke(PB,args);
+				this.EndInvoke(this.BeginInvoke(PB,args));
 				return;
 			}
 			string Mode=S.ToString();
@@ -162,7 +165,7 @@ namespace WMClient
 
 		private void ThreadUpdateAvail(object S)
 		{
-			if (this.InvokeRequired)
+			if (Thread.CurrentThread!=UiThread)
 			{
 				WaitCallback PB=new WaitCallback(this.ThreadUpdateAvail);
 				object[] args = new object[1] ;
