@@ -156,7 +156,8 @@ namespace WMClient
                 BI.Dispose();
             }
 
-            ThreadPostback(null);
+            // Posted as in FormApp.ShowDetails: under Mono, InvokeRequired can say false while Load runs.
+            this.BeginInvoke(new WaitCallback(ThreadPostback), new object[] { null });
         }
 
         private void ThreadPostback(object S)

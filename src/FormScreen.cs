@@ -39,7 +39,8 @@ namespace WMClient
         {
             Bitmap B = DC.GetImage ( DataClass.HTTP + "A=getappscreenshot&B=" + AppID + "&C=" + Index, AppID + "S" + Index.ToString(), 0, 0 );
 
-            this.ThreadPostback ( B );
+            // Posted as in FormApp.ShowDetails: under Mono, InvokeRequired can say false while Load runs.
+            this.BeginInvoke ( new System.Threading.WaitCallback ( this.ThreadPostback ), new object[] { B } );
         }
 
         private void ThreadPostback ( object S )
