@@ -37,7 +37,8 @@ namespace WMClient
 
 		private DataClass DC=new DataClass();
 		// Under Mono, InvokeRequired says false while Load runs (the ad is shown from it), so the
-		// postbacks compare threads with the one that made the form.
+		// postbacks compare threads with the one that made the form; ThreadPostback waits till it is
+		// done, since the devices and then the groups pass through the same Cache.
 		private Thread UiThread=Thread.CurrentThread;
 		
 		private System.Windows.Forms.MainMenu mainMenu1;
