@@ -41,7 +41,15 @@ namespace StedySoft.SenseSDK
 
     public class SenseTextboxControl : TextBox { }
 
-    public class SenseNumericControl : NumericUpDown { }
+    /// <summary>Numeric field that shows its value, not a Text set on it.</summary>
+    public class SenseNumericControl : NumericUpDown
+    {
+        protected override void OnCreateControl()
+        {
+            base.OnCreateControl();
+            UpdateEditText();
+        }
+    }
 
     public class SenseCheckboxControl : CheckBox
     {
