@@ -253,7 +253,7 @@ namespace WMClient
             {
                 Speed2 = SizeNow;
                 SizeNow = 0;
-                Speed = (Speed1 + Speed2)/1024;
+                Speed = (Speed1 + Speed2)*2/1024;
                 A=0;
             }
 
