@@ -1,5 +1,5 @@
 // Stand-in for the catalogue server (API.aspx) that WMClient talks to. It answers the client's calls,
-// as ../shared/api.md lists them, from a catalogue file and its own state in memory (favourites,
+// as its requests in src/ make them, from a catalogue file and its own state in memory (favourites,
 // comments, reminders), and draws icons and screenshots as images.
 using System;
 using System.Collections.Generic;
