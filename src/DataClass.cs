@@ -253,7 +253,7 @@ namespace WMClient
             try
             {
                 user = Registry.GetValue(RegistryPath, "ulogin", "").ToString();
-                pass = Registry.GetValue(RegistryPath, "plogin", "").ToString();
+                pass = Encoding.UTF8.GetString(ProtectedData.Unprotect(Convert.FromBase64String(Registry.GetValue(RegistryPath, "plogin", "").ToString()), null, DataProtectionScope.CurrentUser));
             }
             catch { }
             if (user == "") { user = null; }

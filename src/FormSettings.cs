@@ -4,6 +4,8 @@ using System.Windows.Forms;
 using StedySoft.SenseSDK.DrawingCE;
 using System.Drawing.Imaging;
 using System.IO;
+using System.Security.Cryptography;
+using System.Text;
 using Microsoft.Win32;
 
 namespace WMClient
@@ -134,7 +136,7 @@ namespace WMClient
         private void SaveLogin()
         {
             Registry.SetValue(DataClass.RegistryPath, "ulogin", this.senseTextboxUserName.Text);
-            Registry.SetValue(DataClass.RegistryPath, "plogin", this.senseTextboxPassword.Text);
+            Registry.SetValue(DataClass.RegistryPath, "plogin", Convert.ToBase64String(ProtectedData.Protect(Encoding.UTF8.GetBytes(this.senseTextboxPassword.Text), null, DataProtectionScope.CurrentUser)));
         }
 
         private void senseButtonClearCache_Click(object sender, EventArgs e)

@@ -57,7 +57,9 @@ namespace WMClient.Tests
             Ui.Click(s, "senseButtonApply");
             Ui.Reply("Everything saved :)");
             Ui.Until(() => !Ui.IsOpen(s), "the settings to close");
-            Assert.AreEqual(new[] { "alice", "secret", "False", "False" }, new[] { Saved("ulogin"), Saved("plogin"), Saved("FavUpdate"), Saved("debug") });
+            Assert.AreEqual(new[] { "alice", "False", "False" }, new[] { Saved("ulogin"), Saved("FavUpdate"), Saved("debug") });
+            StringAssert.DoesNotContain("secret", (string)Saved("plogin"), "the password is not kept as it is typed");
+            Assert.AreEqual("secret", new DataClass().GetLogin(false)[1]);
         }
 
         [Test]

@@ -7,6 +7,8 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
+using System.Security.Cryptography;
+using System.Text;
 using System.Threading;
 using System.Windows.Forms;
 using ApiServer;
@@ -55,7 +57,7 @@ namespace WMClient.Tests
         public static void Login(string user, string password)
         {
             Registry.SetValue(DataClass.RegistryPath, "ulogin", user);
-            Registry.SetValue(DataClass.RegistryPath, "plogin", password);
+            Registry.SetValue(DataClass.RegistryPath, "plogin", Convert.ToBase64String(ProtectedData.Protect(Encoding.UTF8.GetBytes(password), null, DataProtectionScope.CurrentUser)));
         }
 
         /// <summary>Runs Program.Main on the UI thread; closes the daily ad if asked; returns the main window.</summary>
