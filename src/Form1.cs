@@ -104,7 +104,11 @@ namespace WMClient
 
 				object[] args = new object[1] ;
 				args[0]=S;
-				this.EndInvoke(this.BeginInvoke(PB,args));
+				try
+				{
+					this.EndInvoke(this.BeginInvoke(PB,args));
+				}
+				catch (InvalidOperationException) {} // the window is closed
 				return;
 			}
 			string Mode=S.ToString();
@@ -171,7 +175,11 @@ namespace WMClient
 				WaitCallback PB=new WaitCallback(this.ThreadUpdateAvail);
 				object[] args = new object[1] ;
 				args[0]=S;
-				this.BeginInvoke(PB,args);
+				try
+				{
+					this.BeginInvoke(PB,args);
+				}
+				catch (InvalidOperationException) {} // the window is closed
 				return;
 			}
 			

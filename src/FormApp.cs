@@ -97,7 +97,11 @@ namespace WMClient
 
                 // Mono runs Load while the form's handle is being made, when InvokeRequired can still
                 // say false on this thread: post to the form's thread directly.
-                this.BeginInvoke ( new System.Threading.WaitCallback ( ThreadPostback ), new object[] { "" } );
+                try
+                {
+                    this.BeginInvoke ( new System.Threading.WaitCallback ( ThreadPostback ), new object[] { "" } );
+                }
+                catch ( InvalidOperationException ) { } // the form is closed
             }
         }
 

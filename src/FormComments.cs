@@ -157,7 +157,11 @@ namespace WMClient
             }
 
             // Posted as in FormApp.ShowDetails: under Mono, InvokeRequired can say false while Load runs.
-            this.BeginInvoke(new WaitCallback(ThreadPostback), new object[] { null });
+            try
+            {
+                this.BeginInvoke(new WaitCallback(ThreadPostback), new object[] { null });
+            }
+            catch(InvalidOperationException) { } // the form is closed
         }
 
         private void ThreadPostback(object S)

@@ -40,7 +40,11 @@ namespace WMClient
             Bitmap B = DC.GetImage ( DataClass.HTTP + "A=getappscreenshot&B=" + AppID + "&C=" + Index, AppID + "S" + Index.ToString(), 0, 0 );
 
             // Posted as in FormApp.ShowDetails: under Mono, InvokeRequired can say false while Load runs.
-            this.BeginInvoke ( new System.Threading.WaitCallback ( this.ThreadPostback ), new object[] { B } );
+            try
+            {
+                this.BeginInvoke ( new System.Threading.WaitCallback ( this.ThreadPostback ), new object[] { B } );
+            }
+            catch ( InvalidOperationException ) { } // the form is closed
         }
 
         private void ThreadPostback ( object S )
