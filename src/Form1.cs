@@ -537,7 +537,6 @@ namespace WMClient
 						More.OnClick+=new SensePanelButtonItem.ClickEventHandler(this.ButtonMore_OnClick);
 						Cache.Add(More);
 						if (DebugMode) {DC.DebugLog("GetApps() Cache add:"+More.Text);}
-						More.Dispose();
 					}
 					if (ShowMore)
 					{
@@ -684,7 +683,6 @@ namespace WMClient
 			More.OnClick+=new SensePanelButtonItem.ClickEventHandler(this.Reminder_OnClick);
 			More.Text="Do not remind me again";
 			Cache.Add(More);
-			More.Dispose();
 
 			ThreadPostback("apps");
 		}

@@ -108,7 +108,6 @@ namespace WMClient
                 BI.Text="Post new comment";
                 BI.OnClick+=new SensePanelButtonItem.ClickEventHandler (Post_OnClick);
                 Cache.Add(BI);
-                BI.Dispose();
             }
 
             string CCC=DC.DownloadString("Do=getcomments"+"&b="+AppID+"&c="+(Page*10)+"&d=10");
@@ -153,7 +152,6 @@ namespace WMClient
                 BI.Text="More";
                 BI.OnClick+=new SensePanelButtonItem.ClickEventHandler (BI_OnClick);
                 Cache.Add(BI);
-                BI.Dispose();
             }
 
             // Posted as in FormApp.ShowDetails: under Mono, InvokeRequired can say false while Load runs.

@@ -166,9 +166,6 @@ namespace StedySoft.SenseSDK
             Height = 32;
         }
 
-        // The callers add the item to the list after disposing it: it holds nothing to release.
-        public void Dispose() { }
-
         internal override void Draw(Graphics g, Rectangle r, Font font)
         {
             Rectangle b = Rectangle.Inflate(r, -4, -3);
