@@ -476,7 +476,7 @@ namespace WMClient
 
 				if (Stage=="Search")
 				{
-					Resp=DC.DownloadString("A=doappsearch&S="+groupId+"&D="+DeviceId+"&In="+(Page*10)+"&C=10");
+					Resp=DC.DownloadString("A=doappsearch&S="+Uri.EscapeDataString(groupId)+"&D="+DeviceId+"&In="+(Page*10)+"&C=10");
 				}
 				else
 				{

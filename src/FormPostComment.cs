@@ -208,9 +208,7 @@ namespace WMClient
 				SenseMessageBox.Show("Rating can't be 0","Error",SenseMessageBoxButtons.OK);
 				return;
 			}
-			// Field values are concatenated into the request without encoding, so a headline or
-			// comment holding '&' or '=' changes the parameters received.
-			string result=dc.DownloadString("A=setcomment&B="+this.AppID+"&C="+login[0]+"&D="+login[1]+"&E="+this.senseNumericRating.Value+"&F="+this.senseTextboxComment.Text+"&G="+this.senseTextboxHeadline.Text+"&H=mobile");
+			string result=dc.DownloadString("A=setcomment&B="+this.AppID+"&C="+login[0]+"&D="+login[1]+"&E="+this.senseNumericRating.Value+"&F="+Uri.EscapeDataString(this.senseTextboxComment.Text)+"&G="+Uri.EscapeDataString(this.senseTextboxHeadline.Text)+"&H=mobile");
 			// Only the exact reply "True" opens the comments; any other reply leaves this form
 			// open with no message.
 			if (result=="True")

@@ -172,12 +172,12 @@ namespace WMClient.Tests
             Ui.Get(p, delegate()
             {
                 Control<NumericUpDown>(p, "senseNumericRating").Value = 4;
-                Control<TextBox>(p, "senseTextboxHeadline").Text = "Handy";
-                return Control<TextBox>(p, "senseTextboxComment").Text = "Works well";
+                Control<TextBox>(p, "senseTextboxHeadline").Text = "Fast & small";
+                return Control<TextBox>(p, "senseTextboxComment").Text = "1+1=2";
             });
             Ui.Click(p, "senseButtonPost");
-            FormComments c = Ui.Wait<FormComments>(f => Ui.Rows(f).Count > 1 && Ui.Rows(f)[1] == "Handy|alice: 4 stars");
-            Assert.AreEqual("|Works well", Ui.Rows(c)[2]);
+            FormComments c = Ui.Wait<FormComments>(f => Ui.Rows(f).Count > 1 && Ui.Rows(f)[1] == "Fast & small|alice: 4 stars");
+            Assert.AreEqual("|1+1=2", Ui.Rows(c)[2]);
         }
 
         [Test]
