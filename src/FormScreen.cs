@@ -31,6 +31,7 @@ namespace WMClient
         {
             this.CheckButtons();
             senseHeaderControl1.Text = "Loading...";
+            menuItemNext.Enabled = menuItemBack.Enabled = false; // till the screenshot is shown
             Thread T = new Thread ( new ThreadStart ( this.GetImage ) );
             T.Start();
         }
@@ -56,6 +57,8 @@ namespace WMClient
                 return;
             }
 
+            if ( pictureBox1.Image != null )
+                pictureBox1.Image.Dispose();
             pictureBox1.Image = ( Bitmap ) S;
             this.CheckButtons();
             senseHeaderControl1.Text = "Screenshot";
@@ -87,6 +90,7 @@ namespace WMClient
             Index++;
 
             senseHeaderControl1.Text = "Loading...";
+            menuItemNext.Enabled = menuItemBack.Enabled = false; // till the screenshot is shown
             Thread T = new Thread ( new ThreadStart ( this.GetImage ) );
             T.Start();
 
@@ -97,6 +101,7 @@ namespace WMClient
             Index--;
 
             senseHeaderControl1.Text = "Loading...";
+            menuItemNext.Enabled = menuItemBack.Enabled = false; // till the screenshot is shown
             Thread T = new Thread ( new ThreadStart ( this.GetImage ) );
             T.Start();
         }

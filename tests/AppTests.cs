@@ -191,7 +191,8 @@ namespace WMClient.Tests
             Assert.AreEqual(new Size(240, 320), Ui.Get(s, () => Control<PictureBox>(s, "pictureBox1").Image.Size));
             Ui.Menu(s, "-->");
             Ui.Until(() => state() == "Screenshot True True", "the second screenshot");
-            Ui.Menu(s, "-->");
+            MenuItem back = Ui.MenuItem(s, "<--"), next = Ui.MenuItem(s, "-->");
+            Assert.IsFalse(Ui.Get(s, () => { next.PerformClick(); return back.Enabled || next.Enabled; }), "no step while a screenshot loads");
             Ui.Until(() => state() == "Screenshot True False", "the last screenshot");
             Ui.Menu(s, "<--");
             Ui.Until(() => state() == "Screenshot True True", "back to the second");
