@@ -153,36 +153,47 @@ namespace WMClient
             Int32 bytesSize = 0;
             string Site = DataClass.HTTP + "A=getappdownload&B=" + AppID + "&U=" + UserName + "&Pl=mobile";
             
-            HttpWebRequest _HttpWebRequest;
-            HttpWebResponse _HttpWebResponse;
-             
-            _HttpWebRequest = (HttpWebRequest)WebRequest.Create(Site);
-            _HttpWebResponse =(HttpWebResponse)_HttpWebRequest.GetResponse();
-
-            Stream _Stream = _HttpWebResponse.GetResponseStream();
-              
-            FileStream _FileStream = new FileStream(FileName, FileMode.Create);
-                
-            byte[] downBuffer = new byte[524288];
-
-            int gesamtlaenge = (int)_HttpWebResponse.ContentLength;
-
-            while (gesamtlaenge != bytesTotal && DL)
+            FileStream _FileStream = null;
+            try
             {
-                bytesSize = _Stream.Read(downBuffer, 0, downBuffer.Length);
-                if (bytesSize == 0)
-                    break;
-                bytesTotal = bytesTotal + bytesSize;
-                SizeNow = SizeNow + bytesSize;
-                _FileStream.Write(downBuffer, 0, bytesSize);
-                if (gesamtlaenge / 100 > 0)
-                    Prozent = bytesTotal / (gesamtlaenge / 100);
-            }
+                HttpWebRequest _HttpWebRequest;
+                HttpWebResponse _HttpWebResponse;
+             
+                _HttpWebRequest = (HttpWebRequest)WebRequest.Create(Site);
+                _HttpWebResponse =(HttpWebResponse)_HttpWebRequest.GetResponse();
+
+                Stream _Stream = _HttpWebResponse.GetResponseStream();
+              
+                _FileStream = new FileStream(FileName, FileMode.Create);
+                
+                byte[] downBuffer = new byte[524288];
+
+                int gesamtlaenge = (int)_HttpWebResponse.ContentLength;
+
+                while (gesamtlaenge != bytesTotal && DL)
+                {
+                    bytesSize = _Stream.Read(downBuffer, 0, downBuffer.Length);
+                    if (bytesSize == 0)
+                        break;
+                    bytesTotal = bytesTotal + bytesSize;
+                    Interlocked.Add(ref SizeNow, bytesSize);
+                    _FileStream.Write(downBuffer, 0, bytesSize);
+                    if (gesamtlaenge / 100 > 0)
+                        Prozent = (int)((long)bytesTotal * 100 / gesamtlaenge);
+                }
             
-            _Stream.Flush();
-            _Stream.Close();
-            _FileStream.Flush();
-            _FileStream.Close();
+                _Stream.Flush();
+                _Stream.Close();
+                _FileStream.Flush();
+                _FileStream.Close();
+            }
+            catch (Exception e)
+            {
+                if (_FileStream != null)
+                    _FileStream.Close();
+                DL = false; // as Cancel: the part is deleted
+                MessageBox.Show(e.Message, "Error while connecting");
+            }
 
             if (bytesTotal < 1024)
             {
@@ -245,14 +256,12 @@ namespace WMClient
 
             if(A == 0)
             {
-                Speed1 = SizeNow;
-                SizeNow = 0;
+                Speed1 = Interlocked.Exchange(ref SizeNow, 0);
                 A++;
             }
             else
             {
-                Speed2 = SizeNow;
-                SizeNow = 0;
+                Speed2 = Interlocked.Exchange(ref SizeNow, 0);
                 Speed = (Speed1 + Speed2)*2/1024;
                 A=0;
             }

@@ -124,6 +124,14 @@ namespace WMClient.Tests
             Ui.Reply("Add this app to favorites", DialogResult.No);
             StringAssert.Contains("File not available", Ui.Reply("File not available"));
             Assert.IsFalse(File.Exists(new DataClass().GetDownloadDir() + "Spreadsheet.cab"));
+
+            Ui.ServerDown();
+            Ui.Click(a, "senseButtonDownload");
+            Ui.Reply("Add this app to favorites", DialogResult.No);
+            FormDownload d = Ui.Wait<FormDownload>();
+            Ui.Reply("Error while connecting");
+            Ui.Until(() => !Ui.IsOpen(d), "the download to close");
+            Assert.IsFalse(File.Exists(new DataClass().GetDownloadDir() + "Spreadsheet.cab"));
         }
 
         [Test]

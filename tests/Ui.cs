@@ -60,6 +60,12 @@ namespace WMClient.Tests
             Registry.SetValue(DataClass.RegistryPath, "plogin", Convert.ToBase64String(ProtectedData.Protect(Encoding.UTF8.GetBytes(password), null, DataProtectionScope.CurrentUser)));
         }
 
+        /// <summary>Stops the server, as when the network is gone.</summary>
+        public static void ServerDown()
+        {
+            server.Stop();
+        }
+
         /// <summary>Runs Program.Main on the UI thread; closes the daily ad if asked; returns the main window.</summary>
         public static Form1 Start(bool closeAd = true)
         {
