@@ -145,7 +145,7 @@ namespace WMClient
         {
             try
             {
-                string Val = Registry.GetValue(RegistryPath, "DLDir", null).ToString();
+                string Val = (string)Registry.GetValue(RegistryPath, "DLDir", null);
 
                 if (Val == null)
                 {

@@ -22,6 +22,8 @@ namespace WMClient.Tests
             string cache = Path.GetDirectoryName(DataClass.ApplicationStartupDir + "\\cache\\");
             Directory.CreateDirectory(cache);
             File.WriteAllText(Path.Combine(cache, "stale.tmp"), "old");
+            string downloads = Path.Combine(DataClass.ApplicationStartupDir, "Downloads");
+            if (Directory.Exists(downloads)) { Directory.Delete(downloads, true); }
 
             Form1 f = Ui.Start();
             Ui.WaitForGroups(f);
@@ -33,6 +35,7 @@ namespace WMClient.Tests
             SensePanelItem games = Ui.Get(f, () => (SensePanelItem)Ui.Field<SenseListControl>(f, "senseListCtrl").Items[3]);
             Assert.AreNotEqual(Color.White.ToArgb(), Ui.Get(f, () => ((Bitmap)games.Thumbnail).GetPixel(2, 2).ToArgb()), "the group's icon from the server");
             Assert.IsFalse(Ui.MenuItem(f, "Back").Enabled);
+            Assert.IsTrue(Directory.Exists(downloads), "the download folder is made when none is set");
         }
     }
 }
