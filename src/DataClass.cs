@@ -85,11 +85,13 @@ namespace WMClient
             {
                 return B;
             }
-            if (!(B.Width == Width) & !(B.Height == Height))
+            if (!(B.Width == Width) | !(B.Height == Height))
             {
                 Bitmap bt = new Bitmap(Width, Height);
                 Graphics g = Graphics.FromImage(bt);
                 g.DrawImage(B, new Rectangle(0, 0, Width, Height), new Rectangle(0, 0, B.Width, B.Height), GraphicsUnit.Pixel);
+                g.Dispose();
+                B.Dispose();
                 return bt;
             }
             return B;
