@@ -141,15 +141,19 @@ namespace WMClient
 
         private void senseButtonClearCache_Click(object sender, EventArgs e)
         {
-            string sDir = Path.GetDirectoryName(DataClass.ApplicationStartupDir + "\\cache\\");
-            DirectoryInfo d = new DirectoryInfo(sDir);
-            FileInfo[] Files = d.GetFiles("*.tmp");
             int FileCount = 0;
-            foreach (FileInfo file in Files)
+            try
             {
-                file.Delete();
-                FileCount++;
+                string sDir = Path.GetDirectoryName(DataClass.ApplicationStartupDir + "\\cache\\");
+                DirectoryInfo d = new DirectoryInfo(sDir);
+                FileInfo[] Files = d.GetFiles("*.tmp");
+                foreach (FileInfo file in Files)
+                {
+                    file.Delete();
+                    FileCount++;
+                }
             }
+            catch { }
             GetCacheSize();
             StedySoft.SenseSDK.DrawingCE.SenseAPIs.SenseMessageBox.Show("Cache cleaned" + "\n\r" + FileCount + " files deleted.", "Info", StedySoft.SenseSDK.SenseMessageBoxButtons.OK);
         }

@@ -88,6 +88,10 @@ namespace WMClient.Tests
             Ui.Click(s, "senseButtonClearCache");
             Assert.AreEqual("Info: Cache cleaned\n\r6 files deleted.", Ui.Reply("Cache cleaned"));
             Assert.AreEqual("Cache: 0 Files, 0 kb", Text(s, "labelCacheInfo"));
+
+            Directory.Delete(Path.GetDirectoryName(DataClass.ApplicationStartupDir + "\\cache\\"), true);
+            Ui.Click(s, "senseButtonClearCache");
+            Assert.AreEqual("Info: Cache cleaned\n\r0 files deleted.", Ui.Reply("Cache cleaned"));
         }
 
         [Test]
