@@ -99,13 +99,14 @@ namespace WMClient
 
         public string DownloadString(string Query)
         {
+            HttpWebResponse resp = null;
             try
             {
                 if (DebugMode) { DebugLog("DC:DLstring() init: " + Regex.Replace(Query, "(&C=)[^&]*", "$1***")); }
                 string url = HTTP + Query;
                 HttpWebRequest req = (HttpWebRequest)WebRequest.Create(url);
                 req.Timeout = 15000;
-                HttpWebResponse resp = (HttpWebResponse)req.GetResponse();
+                resp = (HttpWebResponse)req.GetResponse();
                 Stream stream = resp.GetResponseStream();
                 if (DebugMode) { DebugLog("DC:DLstring() Has Stream"); }
                 byte[] buffer = new byte[512];
@@ -138,6 +139,7 @@ namespace WMClient
             }
             catch (Exception e)
             {
+                if (resp != null) { resp.Close(); }
                 MessageBox.Show(e.Message + Environment.NewLine, "Error while connecting");
                 return "error";
             }
@@ -178,14 +180,17 @@ namespace WMClient
             {
                 string[] Lines = Text.Split(new char[]{'\r','\n'});
                 int LineCount = 0;
-                Graphics graph = Graphics.FromImage(new Bitmap(1, 1));
+                Bitmap bmp = new Bitmap(1, 1);
+                Graphics graph = Graphics.FromImage(bmp);
                 foreach (string Line in Lines)
                 {
                     SizeF measure = graph.MeasureString(Line, font);
-                    LineCount += (int)measure.Width / (WidthControl - 5) + ((measure.Width % WidthControl == 0) ? 0 : 1);
+                    LineCount += (int)measure.Width / (WidthControl - 5) + ((measure.Width % (WidthControl - 5) == 0) ? 0 : 1);
                 }
                 int adjust = GetCorrection();
                 float f = LineCount * (graph.MeasureString("W", font).Height + adjust);
+                graph.Dispose();
+                bmp.Dispose();
                 return f;
             }
             catch (Exception e)

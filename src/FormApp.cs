@@ -201,7 +201,7 @@ namespace WMClient
             if ( SenseAPIs.SenseMessageBox.Show ( "This will open your browser, continue?", "Info", SenseMessageBoxButtons.YesNo )
                     == DialogResult.Yes )
             {
-                if ( !Website.StartsWith ( "http://" ) )
+                if ( !Website.StartsWith ( "http://" ) && !Website.StartsWith ( "https://" ) )
                     Website = "http://" + Website;
                 Process WebBrowser = Process.Start ( Website, "" );
             }

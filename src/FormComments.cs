@@ -196,6 +196,7 @@ namespace WMClient
 
         private void BI_OnClick(object Sender)
         {
+            senseListCtrl.RemoveItem("More");
             Page=Page+1;
             More=true;
 
