@@ -90,7 +90,6 @@ namespace WMClient
                 Bitmap bt = new Bitmap(Width, Height);
                 Graphics g = Graphics.FromImage(bt);
                 g.DrawImage(B, new Rectangle(0, 0, Width, Height), new Rectangle(0, 0, B.Width, B.Height), GraphicsUnit.Pixel);
-                g.Dispose();
                 B.Dispose();
                 return bt;
             }
@@ -180,8 +179,7 @@ namespace WMClient
             {
                 string[] Lines = Text.Split(new char[]{'\r','\n'});
                 int LineCount = 0;
-                Bitmap bmp = new Bitmap(1, 1);
-                Graphics graph = Graphics.FromImage(bmp);
+                Graphics graph = Graphics.FromImage(new Bitmap(1, 1));
                 foreach (string Line in Lines)
                 {
                     SizeF measure = graph.MeasureString(Line, font);
@@ -189,8 +187,6 @@ namespace WMClient
                 }
                 int adjust = GetCorrection();
                 float f = LineCount * (graph.MeasureString("W", font).Height + adjust);
-                graph.Dispose();
-                bmp.Dispose();
                 return f;
             }
             catch (Exception e)

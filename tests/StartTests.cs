@@ -36,7 +36,7 @@ namespace WMClient.Tests
             Assert.AreNotEqual(Color.White.ToArgb(), Ui.Get(f, () => ((Bitmap)games.Thumbnail).GetPixel(2, 2).ToArgb()), "the group's icon from the server");
             Assert.IsFalse(Ui.MenuItem(f, "Back").Enabled);
             Assert.IsTrue(Directory.Exists(downloads), "the download folder is made when none is set");
-            Assert.AreEqual(new Size(64, 32), new DataClass().GetImage(DataClass.HTTP + "A=getappicon&B=101", "", 64, 32).Size, "resized when one side differs");
+            Assert.AreEqual(new Size(64, 32), Ui.Get(f, () => new DataClass().GetImage(DataClass.HTTP + "A=getappicon&B=101", "", 64, 32).Size), "resized when one side differs");
         }
     }
 }
