@@ -103,55 +103,55 @@ namespace WMClient
         {
             if(More == false)
             {
-                SensePanelButtonItem BI=new SensePanelButtonItem();
-                BI.Name="Post";
-                BI.Text="Post new comment";
-                BI.OnClick+=new SensePanelButtonItem.ClickEventHandler (Post_OnClick);
-                Cache.Add(BI);
+                SensePanelButtonItem ButtonItem=new SensePanelButtonItem();
+                ButtonItem.Name="Post";
+                ButtonItem.Text="Post new comment";
+                ButtonItem.OnClick+=new SensePanelButtonItem.ClickEventHandler (Post_OnClick);
+                Cache.Add(ButtonItem);
             }
 
-            string CCC=DC.DownloadString("Do=getcomments"+"&b="+AppID+"&c="+(Page*10)+"&d=10");
-            Regex R=new Regex(@"\?\=");
+            string Resp=DC.DownloadString("Do=getcomments"+"&b="+AppID+"&c="+(Page*10)+"&d=10");
+            Regex splitter=new Regex(@"\?\=");
             
-            string[] result =R.Split(CCC);
-            int BCC=0;
-            for (int A=0;A<result.Length-1;A+=5)
+            string[] result =splitter.Split(Resp);
+            int Count=0;
+            for (int i=0;i<result.Length-1;i+=5)
 			{
-                SensePanelItem HI=new SensePanelItem();
-                HI.Name=result[A];
-                HI.ButtonAnimation=false;
-                HI.ShowSeparator=false;
-                HI.PrimaryTextAlignment=SenseFont.PanelTextAlignment.Center;
-                HI.PrimaryTextLineHeight=SenseFont.PanelTextLineHeight.Half;
-                HI.SecondaryTextAlignment=SenseFont.PanelTextAlignment.Center;
-                HI.PrimaryText=result[A+1];
-                HI.SecondaryText=result[A]+": "+result[A+3]+" stars";
-                Cache.Add(HI);
+                SensePanelItem Item=new SensePanelItem();
+                Item.Name=result[i];
+                Item.ButtonAnimation=false;
+                Item.ShowSeparator=false;
+                Item.PrimaryTextAlignment=SenseFont.PanelTextAlignment.Center;
+                Item.PrimaryTextLineHeight=SenseFont.PanelTextLineHeight.Half;
+                Item.SecondaryTextAlignment=SenseFont.PanelTextAlignment.Center;
+                Item.PrimaryText=result[i+1];
+                Item.SecondaryText=result[i]+": "+result[i+3]+" stars";
+                Cache.Add(Item);
                 // COMMENT
-                int Height= Convert.ToInt32(DC.GetTextHeight(SenseListWidth, result[A + 2], SenseListFont));
+                int Height= Convert.ToInt32(DC.GetTextHeight(SenseListWidth, result[i + 2], SenseListFont));
 
-                HI=new SensePanelItem();
+                Item=new SensePanelItem();
 
-                if(result[A+2].Length > 150)
+                if(result[i+2].Length > 150)
                 {
-                    HI.Height=Height;
+                    Item.Height=Height;
                 }
-                HI.Name=result[A]+A;
-                HI.ButtonAnimation=false;
-                HI.ShowSeparator=true;
-                HI.SecondaryTextAlignment=SenseFont.PanelTextAlignment.Center;
-                HI.SecondaryText=result[A+2];
-                Cache.Add(HI);
-                BCC++;
+                Item.Name=result[i]+i;
+                Item.ButtonAnimation=false;
+                Item.ShowSeparator=true;
+                Item.SecondaryTextAlignment=SenseFont.PanelTextAlignment.Center;
+                Item.SecondaryText=result[i+2];
+                Cache.Add(Item);
+                Count++;
             }
 
-            if(BCC == 10)
+            if(Count == 10)
             {
-                SensePanelButtonItem BI=new SensePanelButtonItem();
-                BI.Name="More";
-                BI.Text="More";
-                BI.OnClick+=new SensePanelButtonItem.ClickEventHandler (BI_OnClick);
-                Cache.Add(BI);
+                SensePanelButtonItem ButtonItem=new SensePanelButtonItem();
+                ButtonItem.Name="More";
+                ButtonItem.Text="More";
+                ButtonItem.OnClick+=new SensePanelButtonItem.ClickEventHandler (ButtonMore_OnClick);
+                Cache.Add(ButtonItem);
             }
 
             // Posted as in FormApp.ShowDetails: under Mono, InvokeRequired can say false while Load runs.
@@ -171,15 +171,15 @@ namespace WMClient
             }
 
             senseListCtrl.RemoveItem("More");
-            for (int A=0;A<Cache.Count ;A++)
+            for (int i=0;i<Cache.Count ;i++)
 			{
-                if(Cache[A] is SensePanelItem)
+                if(Cache[i] is SensePanelItem)
                 {
-                    senseListCtrl.AddItem(Cache[A] as SensePanelItem);
+                    senseListCtrl.AddItem(Cache[i] as SensePanelItem);
                 }
-                else  if(Cache[A] is SensePanelButtonItem)
+                else  if(Cache[i] is SensePanelButtonItem)
                 {
-                    senseListCtrl.AddItem(Cache[A] as SensePanelButtonItem);
+                    senseListCtrl.AddItem(Cache[i] as SensePanelButtonItem);
                 }
             }
             Cache.Clear();
@@ -194,7 +194,7 @@ namespace WMClient
             this.Close();
         }
 
-        private void BI_OnClick(object Sender)
+        private void ButtonMore_OnClick(object Sender)
         {
             senseListCtrl.RemoveItem("More");
             Page=Page+1;
