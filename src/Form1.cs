@@ -837,7 +837,7 @@ namespace WMClient
 		private void menuItemSearch_Click(object sender, System.EventArgs e)
 		{
 			FormSearch FS=new FormSearch();
-			FS.S+=new SearchPostbackEvent(Search_Postback);
+			FS.Postback+=new SearchPostbackEvent(Search_Postback);
 			FS.ShowDialog();
 		}
 

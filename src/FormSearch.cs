@@ -16,7 +16,7 @@ namespace WMClient
         private SenseTextboxControl senseTextboxString;
         private SenseHeaderControl senseHeaderControl1;
 
-        public event SearchPostbackEvent S;
+        public event SearchPostbackEvent Postback;
 
         public FormSearch()
         {
@@ -95,7 +95,7 @@ namespace WMClient
         private void senseButtonSearch_Click(object sender, EventArgs e)
         {
             // Raised before Close so subscribers read the text while the form is still open.
-            S(this, new SearchEventArgs(senseTextboxString.Text));
+            Postback(this, new SearchEventArgs(senseTextboxString.Text));
             Close();
         }
     }

@@ -17,7 +17,7 @@ namespace WMClient
     }
 
     /// <summary>
-    /// Handler of FormSearch.S: receives the search term.
+    /// Handler of FormSearch.Postback: receives the search term.
     /// </summary>
     public delegate void SearchPostbackEvent(object sender, SearchEventArgs e);
 }
