@@ -33,7 +33,7 @@ namespace WMClient
         int Speed1;
         int Speed2;
         int Speed;
-        int A = 0;
+        int Tick = 0;
 
         public FormDownload(string AppID,string  AppName,Int32  Size,bool IsUpdate)
         {
@@ -254,16 +254,16 @@ namespace WMClient
         {
             senseTrackbarControl1.Value = Prozent;
 
-            if(A == 0)
+            if(Tick == 0)
             {
                 Speed1 = Interlocked.Exchange(ref SizeNow, 0);
-                A++;
+                Tick++;
             }
             else
             {
                 Speed2 = Interlocked.Exchange(ref SizeNow, 0);
                 Speed = (Speed1 + Speed2)*2/1024;
-                A=0;
+                Tick=0;
             }
 
             labelStatus.Text = (bytesTotal/1024) + "/" + FSize +" kb @ "+ Speed + " kb/s";
