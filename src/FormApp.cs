@@ -74,10 +74,10 @@ namespace WMClient
             if ( S != "error" )
             {
                 Regex r = new Regex ( "\\?\\=" );
-                string[] sTmp = r.Split ( S );
+                string[] sSplit = r.Split ( S );
 
-                for ( int i = 0; i < sTmp.Length - 1; i++ )
-                    this.Cache.Add ( sTmp[i] );
+                for ( int i = 0; i < sSplit.Length - 1; i++ )
+                    this.Cache.Add ( sSplit[i] );
 
                 Cache.Add ( DC.GetImage ( DataClass.HTTP + "A=getappicon&B=" + AppID, AppID, 0, 0 ) );
 
@@ -203,7 +203,7 @@ namespace WMClient
             {
                 if ( !Website.StartsWith ( "http://" ) && !Website.StartsWith ( "https://" ) )
                     Website = "http://" + Website;
-                Process WebBrowser = Process.Start ( Website, "" );
+                Process.Start ( Website, "" );
             }
 
         }
@@ -232,16 +232,16 @@ namespace WMClient
         private void AddFav()
         {
             string[] sLogin = DC.GetLogin ( true );
-            string sTmp2 = DC.DownloadString ( "A=setfavorite&B=" + sLogin[0] + "&C=" + sLogin[1] + "&D=" + AppID );
-            if ( sTmp2 == "True" )
+            string sResp = DC.DownloadString ( "A=setfavorite&B=" + sLogin[0] + "&C=" + sLogin[1] + "&D=" + AppID );
+            if ( sResp == "True" )
                 ThreadFavPostback ( "rem" );
         }
 
         private void RemFav()
         {
             string[] sLogin = DC.GetLogin ( true );
-            string sTmp2 = DC.DownloadString ( "A=delfavorite&B=" + sLogin[0] + "&C=" + sLogin[1] + "&D=" + AppID );
-            if ( sTmp2 == "True" )
+            string sResp = DC.DownloadString ( "A=delfavorite&B=" + sLogin[0] + "&C=" + sLogin[1] + "&D=" + AppID );
+            if ( sResp == "True" )
                 ThreadFavPostback ( "add" );
         }
 
