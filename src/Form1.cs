@@ -100,13 +100,9 @@ namespace WMClient
 		{
 			if (Thread.CurrentThread!=UiThread)
 			{
-				WaitCallback PB=new WaitCallback(this.ThreadPostback);
-
-				object[] args = new object[1] ;
-				args[0]=S;
 				try
 				{
-					this.EndInvoke(this.BeginInvoke(PB,args));
+					this.EndInvoke(this.BeginInvoke(new WaitCallback(this.ThreadPostback),new object[] { S }));
 				}
 				catch (InvalidOperationException) {} // the window is closed
 				return;
@@ -172,12 +168,9 @@ namespace WMClient
 		{
 			if (Thread.CurrentThread!=UiThread)
 			{
-				WaitCallback PB=new WaitCallback(this.ThreadUpdateAvail);
-				object[] args = new object[1] ;
-				args[0]=S;
 				try
 				{
-					this.BeginInvoke(PB,args);
+					this.BeginInvoke(new WaitCallback(this.ThreadUpdateAvail),new object[] { S });
 				}
 				catch (InvalidOperationException) {} // the window is closed
 				return;
@@ -240,12 +233,10 @@ namespace WMClient
 				{
 					DirectoryInfo di= new DirectoryInfo(path);
 					FileInfo[] rgFiles=di.GetFiles("*.tmp");
-					int count=0;
 
 					foreach(FileInfo fi in rgFiles) 
 					{ 
 						fi.Delete(); 
-						count++; 
 					}
 
 					if (DebugMode) {DC.DebugLog("Startup() First run: cache cleared");}
@@ -406,7 +397,7 @@ namespace WMClient
 					Item.ButtonAnimation=true;
 
 					int SizeX=Item.Height;
-					Item.Thumbnail=(Image)DC.GetImage(Split[i+2],Split[i+1],SizeX,SizeX);
+					Item.Thumbnail=DC.GetImage(Split[i+2],Split[i+1],SizeX,SizeX);
 					Item.PrimaryText=Split[i+1];
 					Item.OnClick+=new SensePanelItem.ClickEventHandler(this.Group_OnClick);
 
@@ -429,7 +420,7 @@ namespace WMClient
 					Item.ButtonAnimation=true;
 
 					int SizeX=Item.Height;
-					Item.Thumbnail=(Image)DC.GetImage(Split[i+1],Split[i],SizeX,SizeX);
+					Item.Thumbnail=DC.GetImage(Split[i+1],Split[i],SizeX,SizeX);
 					Item.PrimaryText=Split[i];
 					Item.SecondaryText=Split[i+2]+" apps";
 					Item.OnClick+=new SensePanelItem.ClickEventHandler(this.Group_OnClick);
@@ -519,7 +510,7 @@ namespace WMClient
 						DateTime Date=DC.ConvertDate(Split[i+3]);
 						Item.SecondaryText="Rating:"+Split[i+6]+" Date:"+ Date.ToShortDateString();
 
-						Item.Thumbnail=(Image)DC.GetImage(DataClass.HTTP+"A=getappicon&B="+Split[i],Split[i],Size,Size);
+						Item.Thumbnail=DC.GetImage(DataClass.HTTP+"A=getappicon&B="+Split[i],Split[i],Size,Size);
 
 						Item.OnClick+=new SensePanelItem.ClickEventHandler(this.AppClick_OnClick);
 
@@ -586,14 +577,12 @@ namespace WMClient
 						}
 					}
 
-					int count=0;
-
 					for (int i=0; i<Split.Length-1; i=i+7)
 					{
 						IDs.Add(Split[i]);
 
 						SensePanelItem Item=new SensePanelItem();
-						Item.Name=(Split[i]);
+						Item.Name=Split[i];
 						Item.ButtonAnimation=true;
 						int Size=Item.Height;
 						
@@ -614,12 +603,11 @@ namespace WMClient
 						}
 						Item.SecondaryText="Rating:"+Split[i+6]+" Date:"+ Date.ToShortDateString();
 
-						Item.Thumbnail=(Image)DC.GetImage(DataClass.HTTP+"A=getappicon&B="+Split[i],Split[i],Size,Size);
+						Item.Thumbnail=DC.GetImage(DataClass.HTTP+"A=getappicon&B="+Split[i],Split[i],Size,Size);
 
 						Item.OnClick+=new SensePanelItem.ClickEventHandler(this.AppClick_OnClick);
 
 						Cache.Add(Item);
-						count++;
 					}
 				}
 				ThreadPostback("header:Favorites");
@@ -657,7 +645,7 @@ namespace WMClient
 				IDs.Add(Split[i]);
 
 				SensePanelItem Item=new SensePanelItem();
-				Item.Name=(Split[i]);
+				Item.Name=Split[i];
 				Item.ButtonAnimation=true;
 				int Size=Item.Height;
 						
@@ -670,7 +658,7 @@ namespace WMClient
 				DateTime Date=DC.ConvertDate(Split[i+3]);
 				Item.SecondaryText="Rating:"+Split[i+6]+" Date:"+ Date.ToShortDateString();
 
-				Item.Thumbnail=(Image)DC.GetImage(DataClass.HTTP+"A=getappicon&B="+IDs[count],Split[i],Size,Size);
+				Item.Thumbnail=DC.GetImage(DataClass.HTTP+"A=getappicon&B="+IDs[count],Split[i],Size,Size);
 
 				Item.OnClick+=new SensePanelItem.ClickEventHandler(this.AppClick_OnClick);
 
