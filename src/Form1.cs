@@ -666,11 +666,11 @@ namespace WMClient
 				count++;
 			}
 
-			SensePanelButtonItem More=new SensePanelButtonItem();
-			More.Name="noremind";
-			More.OnClick+=new SensePanelButtonItem.ClickEventHandler(this.Reminder_OnClick);
-			More.Text="Do not remind me again";
-			Cache.Add(More);
+			SensePanelButtonItem NoRemind=new SensePanelButtonItem();
+			NoRemind.Name="noremind";
+			NoRemind.OnClick+=new SensePanelButtonItem.ClickEventHandler(this.Reminder_OnClick);
+			NoRemind.Text="Do not remind me again";
+			Cache.Add(NoRemind);
 
 			ThreadPostback("apps");
 		}
