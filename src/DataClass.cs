@@ -73,9 +73,7 @@ namespace WMClient
                     MessageBox.Show(e.Message, "Error while getting image");
                     if (DebugMode) { DebugLog("DC:GetImage() error:" + e.Message); }
                 }
-                Bitmap r = new Bitmap(Properties.Resources.i_none);
-                r = Resize(r, Width, Height);
-                return r;
+                return Resize(new Bitmap(Properties.Resources.i_none), Width, Height);
             }
         }
 
@@ -109,7 +107,7 @@ namespace WMClient
                 Stream stream = resp.GetResponseStream();
                 if (DebugMode) { DebugLog("DC:DLstring() Has Stream"); }
                 byte[] buffer = new byte[512];
-                int ret = 512;
+                int ret = buffer.Length;
                 MemoryStream oStream = new MemoryStream();
                 oStream.Capacity = 1;
 
@@ -186,8 +184,7 @@ namespace WMClient
                     LineCount += (int)measure.Width / (WidthControl - 5) + ((measure.Width % (WidthControl - 5) == 0) ? 0 : 1);
                 }
                 int adjust = GetCorrection();
-                float f = LineCount * (graph.MeasureString("W", font).Height + adjust);
-                return f;
+                return LineCount * (graph.MeasureString("W", font).Height + adjust);
             }
             catch (Exception e)
             {
@@ -202,8 +199,7 @@ namespace WMClient
             {
                 if (File.Exists(ApplicationStartupDir + "\\settings.ini"))
                 {
-                    Rectangle rec = Screen.PrimaryScreen.Bounds;
-                    int ScreenHeight = rec.Height;
+                    int ScreenHeight = Screen.PrimaryScreen.Bounds.Height;
                     int ScreenWidth = Screen.PrimaryScreen.Bounds.Width;
                     StreamReader stream = new StreamReader(ApplicationStartupDir + "\\settings.ini");
                     string Response = stream.ReadToEnd();
@@ -227,8 +223,7 @@ namespace WMClient
                     wr.WriteLine("240x320-3");
                     wr.Flush();
                     wr.Close();
-                    int RetVal = GetCorrection();
-                    return RetVal;
+                    return GetCorrection();
                 }
                 return 0;
             }
@@ -263,13 +258,11 @@ namespace WMClient
             if (pass == "") { pass = null; }
             if (MD5)
             {
-                string[] s = { user, ToMD5(pass) };
-                return s;
+                return new string[] { user, ToMD5(pass) };
             }
             else
             {
-                string[] s = { user, pass };
-                return s;
+                return new string[] { user, pass };
             }
         }
 
@@ -358,13 +351,11 @@ namespace WMClient
         {
             try
             {
-                DateTime dt = Convert.ToDateTime(Resp, CultureInfo.CreateSpecificCulture("en"));
-                return dt;
+                return Convert.ToDateTime(Resp, CultureInfo.CreateSpecificCulture("en"));
             }
             catch
             {
-                DateTime dt = DateTime.Now.AddYears(-2010);
-                return dt;
+                return DateTime.Now.AddYears(-2010);
             }
         }
     }
