@@ -191,7 +191,7 @@ namespace WMClient
 
             if (Directory.Exists(this.senseTextboxDlDir.Text))
             {
-                Registry.SetValue(DataClass.RegistryPath, "DLDir", this.senseTextboxDlDir.Text.ToString());
+                Registry.SetValue(DataClass.RegistryPath, "DLDir", this.senseTextboxDlDir.Text);
             }
             else
             {
