@@ -125,12 +125,12 @@ namespace WMClient
             this.MinimizeBox = false;
             this.Name = "FormDownload";
             this.Text = "XDA Market";
-            this.Load += new System.EventHandler(this.FormDownload_Load_1);
+            this.Load += new System.EventHandler(this.FormDownload_Load);
             this.ResumeLayout(false);
 
         }
         #endregion
-        private void FormDownload_Load_1(object sender, System.EventArgs e)
+        private void FormDownload_Load(object sender, System.EventArgs e)
         {
             senseHeaderControl1.Text = "Downloading...";
             
